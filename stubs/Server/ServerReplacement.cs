@@ -66,7 +66,7 @@ namespace Replacement
                 case "bank-cards":
                     return new XElement("response", Cards).ToString();
                 case "delete-bank-card":
-                    Cards.Single(c => Required(c, "id") == Required(request, "card-id")).Remove();
+                    Cards.Remove(Cards.Single(c => Required(c, "id") == Required(request, "card-id")));
                     return "<response status=\"ok\"/>";
                 case "order":
                     var card = request.Attribute("card-id");
