@@ -321,9 +321,9 @@ namespace Frontend.Activities.DigitalOrdering
                     {
                         return;
                     }
-                    // This flag is true when the short time pattern contains a lowercase "h", and
-                    // it is passed as is24HoursFormat.
-                    var is24HoursFormat = CultureInfo.CurrentCulture.DateTimeFormat.ShortTimePattern.Contains("h");
+                    // A lowercase "h" in the short time pattern means a 12-hour clock, so the
+                    // picker opens in 24-hour mode only without it.
+                    var is24HoursFormat = !CultureInfo.CurrentCulture.DateTimeFormat.ShortTimePattern.Contains("h");
                     
                     var currentTime = order.AsapTime.TimeOfDay;
                     
@@ -740,9 +740,8 @@ namespace Frontend.Activities.DigitalOrdering
                         LpLogger.LOG_E("Full Wallet json token WAS NOT parsed. Got exception: " + e.Message);
                     }
 
-                    // This logs whether the token is null, which is the opposite of the message
-                    // text.
-                    LpLogger.LOG_D("Got non null parsed token " + (token == null));
+                    // This logs whether the token was parsed.
+                    LpLogger.LOG_D("Got non null parsed token " + (token != null));
 
                     if (token != null) {
                         // The token id is passed on for payment processing only when parsing
@@ -776,7 +775,7 @@ namespace Frontend.Activities.DigitalOrdering
 
         /// <summary>
         /// Reconnects the wallet client on each start, pairing with the disconnect in OnStop.
-        /// Because the postponed arguments are not cleared after use, every later start shows the
+        /// The postponed arguments are cleared once shown, so a later start does not show the
         /// status fragment again.
         /// </summary>
         protected override void OnStart()
@@ -787,6 +786,7 @@ namespace Frontend.Activities.DigitalOrdering
             {
                 LpLogger.LOG_W("Restoring OrderStatusFragment");
                 OrderStatusFragment.NewInstance(_postponedStatusFragmentArguments).ShowFragment();
+                _postponedStatusFragmentArguments = null;
                 LpFrontend.CurrentScreenType = ApplicationScreenType.DOStatusScreen;
             }
         }
