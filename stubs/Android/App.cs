@@ -113,7 +113,7 @@ namespace Android.App
                     return "";
                 case "time":
                     var time = TimeSpan.Parse(words[1]);
-                    views.OfType<TimePicker>().First().Set(time.Hours, time.Minutes);
+                    (views.OfType<TimePicker>().FirstOrDefault() ?? throw new ArgumentException("no time picker open")).Set(time.Hours, time.Minutes);
                     return "";
             }
             var view = views.Where(v => Label(v) == words[1]).ElementAtOrDefault(words[0] == "tap" && words.Length > 2 ? int.Parse(words[2]) : 0)
