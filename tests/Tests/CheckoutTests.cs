@@ -10,7 +10,6 @@ using Frontend;
 using Frontend.Activities.DigitalOrdering;
 using Replacement;
 using TorriDor;
-using TorriDor.Modules.DigitalOrdering;
 using Xunit;
 
 namespace Tests

@@ -20,14 +20,14 @@ namespace Tests
         void IFrontend.LoadFullWallet() => _shown.Add("wallet");
         void IFrontend.OnContentUpdated(int updateType) => _shown.Add("update " + updateType);
 
-        public static DOOrder Order(DOProcess.Types process = DOProcess.Types.TakeOut, decimal tax = 8, List<int> tips = null) =>
+        public static DOOrder Order(decimal tax = 8, List<int> tips = null) =>
             new(new DOZone
             {
                 Tips = tips ?? new List<int> { 10, 15, 20 }, DefaultTip = 15, TaxPercent = tax,
                 PaymentTypes = new() { DOEngine.PaymentTypes.InApp, DOEngine.PaymentTypes.AndroidPay },
                 OpenTime = TimeSpan.FromHours(9), CloseTime = TimeSpan.FromHours(22), PreparationMinutes = 20, OrderDays = 3,
                 Questions = new() { "Table" }
-            }, new DOProcess { Type = process }, "1 Main Street", 40.00m);
+            }, new DOProcess { Type = DOProcess.Types.TakeOut }, "1 Main Street", 40.00m);
 
         [Fact]
         public void SumsFollowTaxAndTipPercents()
