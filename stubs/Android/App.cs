@@ -1,6 +1,6 @@
-// Stand-in for the Android device: one activity at a time with its lifecycle, one UI thread, and a text screen
-// driven by commands (screen, tap ID [N], type ID TEXT, select ID N, time HH:MM, stop, start). Only the members
-// the app calls.
+// Stand-in for the Android device: one activity at a time with its lifecycle (a new one destroys the last), one UI
+// thread, and a text screen driven by commands (screen, tap ID [N], type ID TEXT, select ID N, time HH:MM, stop,
+// start). Only the members the app calls.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -51,6 +51,7 @@ namespace Android.App
         protected internal virtual void OnCreate(Bundle savedInstanceState) { }
         protected internal virtual void OnStart() { }
         protected internal virtual void OnStop() { }
+        protected internal virtual void OnDestroy() { }
         protected internal virtual void OnActivityResult(int requestCode, Result resultCode, Intent data) { }
     }
 
@@ -88,6 +89,7 @@ namespace Android.App
 
         public static void Start(Activity activity) => Send(() =>
         {
+            Current?.OnDestroy();
             (App, Current) = (activity.GetType().Assembly, activity);
             Popups.Clear();
             activity.OnCreate(null);

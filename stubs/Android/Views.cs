@@ -172,6 +172,8 @@ namespace Android.Widget
         public T GetItem(int position) => _items[position];
         public void Remove(T item) => _items.Remove(item);
         public void Insert(T item, int index) => _items.Insert(index, item);
+        public void Clear() => _items.Clear();
+        public void AddAll(ICollection<T> collection) => _items.AddRange(collection);
     }
 
     public class TimePicker : View

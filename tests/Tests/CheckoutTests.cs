@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
@@ -10,6 +11,7 @@ using Frontend;
 using Frontend.Activities.DigitalOrdering;
 using Replacement;
 using TorriDor;
+using TorriDor.Modules.DigitalOrdering;
 using Xunit;
 
 namespace Tests
@@ -53,6 +55,13 @@ namespace Tests
             Device.Run("tap orderDigitalDetailsButton");
             WaitFor("OrderStatus: Order 1: paid");
             Assert.Equal(("1", "10", "47.20"), ((string)server.Orders.Single().Attribute("card-id"), (string)server.Orders[0].Attribute("tip"), (string)server.Orders[0].Attribute("total")));
+
+            // Delivery offers the times of the date chosen: a later day opens at midnight, today no earlier than ASAP.
+            var order = LpBackend.Instance.DOEngine.CurrentOrder;
+            (order.Process.Type, order.CurrentZone.OpenTime) = (DOProcess.Types.Delivery, TimeSpan.Zero);
+            Device.Start(new DigitalOrderingCheckoutActivity());
+            Device.Run("select DODateSpinnerContainer 1");
+            WaitFor("DOTimeSpinnerContainer: 00:00 [00:00 | 00:15");
         }
 
         [Fact]
@@ -77,6 +86,10 @@ namespace Tests
             GoogleApiAvailability.Mode = "missing";
             Open();
             GoogleApiAvailability.Mode = null;
+            WaitFor("BuyButton", false);
+
+            LpBackend.Instance.DOEngine.CurrentOrder = null;
+            Device.Start(new DigitalOrderingCheckoutActivity());
             WaitFor("BuyButton", false);
         }
 

@@ -35,7 +35,7 @@ namespace Frontend.Fragments
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
             var form = new LinearLayout(Activity);
-            foreach (var question in LpBackend.Instance.DOEngine.CurrentOrder.CurrentZone.Questions)
+            foreach (var question in LpBackend.Instance.DOEngine.CurrentOrder?.CurrentZone.Questions ?? new List<string>())
             {
                 form.AddView(new TextView(Activity) { Text = question });
                 form.AddView(_fields[question] = new EditText(Activity) { ContentDescription = "FormAnswer" + _fields.Count });

@@ -225,7 +225,7 @@ namespace Frontend.Activities.DigitalOrdering
             var datesItemList = order?
                 .GetDateControlValues(out currentDate)
                 .Select(dictItem => dictItem.Key)
-                .ToList();
+                .ToList() ?? new List<string>();
             var dateAdapter = new ArrayAdapter<string>(this, Android.Resource.Layout.SimpleSpinnerItem,datesItemList);
             
             // Below API 14 the app's own item layout is used for the dropdown; from 14 up the
@@ -249,8 +249,7 @@ namespace Frontend.Activities.DigitalOrdering
                     I18N.CHECKOUT_DELIVERY_TIME;
                 var selectedTime = ""; // not used
                 // Delivery times depend on the selected date, which at this point is the date
-                // spinner's initial selection. Changing the date later does not rebuild this list
-                // here.
+                // spinner's initial selection. Choosing another date rebuilds the list below.
                 var timeInput = order.GetTimeControlValues(_dateSpinner.SelectedItem.ToString(), out selectedTime);
                 timeSpinnerContainer.Visibility = ViewStates.Gone;
                 _timeInput.Visibility = ViewStates.Gone;
@@ -262,6 +261,11 @@ namespace Frontend.Activities.DigitalOrdering
                     : Resource.Layout.SimpleSpinnerItem);
 
                 _timeSpinner.Adapter = timeAdapter;
+                _dateSpinner.ItemSelected += (sender, args) =>
+                {
+                    timeAdapter.Clear();
+                    timeAdapter.AddAll(order.GetTimeControlValues(_dateSpinner.SelectedItem.ToString(), out selectedTime));
+                };
             }
             else
             {
@@ -446,18 +450,19 @@ namespace Frontend.Activities.DigitalOrdering
                     }
                     catch (Exception e)
                     {
-                        // Any exception from reading the inputs or from Pay is only logged. The
-                        // button is not re-enabled here and no message is shown.
+                        // Any exception from reading the inputs or from Pay is logged and shown,
+                        // and the ASAP refresh stopped above runs again.
                         LpLogger.LOG_E($"Tell developer about exception in pay method on {nameof(DigitalOrderingCheckoutActivity)}", e);
+                        ApplicationMessage.CreateOkMessage(MessageLogicType.SorryFunctionUnvailable, I18N.SORRY_FUNCTION_UNVAILABLE);
+                        _timer.Start();
                     }
                 };
             
             FindViewById(Resource.Id.CheckoutInnerContainer).RequestFocus();
 
             
-            // The order is dereferenced without a null check here, unlike the earlier code, so
-            // this line needs a current order.
-            if (order.CurrentZone.PaymentTypes.Contains(DOEngine.PaymentTypes.AndroidPay)
+            // Without a current order Android Pay is hidden, like the earlier code's null checks.
+            if (order?.CurrentZone.PaymentTypes.Contains(DOEngine.PaymentTypes.AndroidPay) == true
                 && (int)Build.VERSION.SdkInt >= 10)
             {
                 SetupAndroidPay();
@@ -466,6 +471,15 @@ namespace Frontend.Activities.DigitalOrdering
             {
                 FindViewById(Resource.Id.CheckoutPayByAndroidPay).Visibility = ViewStates.Gone;
             }
+        }
+
+        /// <summary>
+        /// Disposes the ASAP refresh timer, so it stops once the screen is left.
+        /// </summary>
+        protected override void OnDestroy()
+        {
+            _timer.Dispose();
+            base.OnDestroy();
         }
 
         /// <summary>
