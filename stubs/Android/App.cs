@@ -204,7 +204,7 @@ namespace Android.OS
         public string GetString(string key) => (string)_values.GetValueOrDefault(key);
     }
 
-    public enum BuildVersionCodes { M = 23 }
+    public enum BuildVersionCodes { GingerbreadMr1 = 10, IceCreamSandwich = 14, M = 23 }
     public static class Build { public static class VERSION { public static BuildVersionCodes SdkInt => BuildVersionCodes.M; } }
 }
 

@@ -72,7 +72,11 @@ namespace Android.Gms.Common.Apis
 
 namespace Android.Gms.Wallet
 {
-    public static class WalletConstants { public const int ThemeLight = 1, PaymentMethodTokenizationTypePaymentGateway = 1; }
+    public static class WalletConstants
+    {
+        public const int ThemeLight = 1, PaymentMethodTokenizationTypePaymentGateway = 1;
+        public const string ExtraMaskedWallet = "com.google.android.gms.wallet.EXTRA_MASKED_WALLET", ExtraFullWallet = "com.google.android.gms.wallet.EXTRA_FULL_WALLET";
+    }
 
     /// <summary>One builder serves every wallet type; it keeps only the request code that the flow reads.</summary>
     public class Builder<T> where T : WalletParameters, new()
@@ -116,7 +120,7 @@ namespace Android.Gms.Wallet
     public class PaymentsApi
     {
         public void LoadFullWallet(GoogleApiClient client, FullWalletRequest request, int requestCode) => Device.Post(() =>
-            client.Activity.OnActivityResult(requestCode, Result.Ok, new Intent().PutExtra("com.google.android.gms.wallet.EXTRA_FULL_WALLET",
+            client.Activity.OnActivityResult(requestCode, Result.Ok, new Intent().PutExtra(WalletConstants.ExtraFullWallet,
                 new FullWallet { PaymentMethodToken = new PaymentMethodToken { Token = $"{{\"id\":\"tok_{Guid.NewGuid():N}\",\"object\":\"token\",\"type\":\"card\",\"created\":{DateTimeOffset.UtcNow.ToUnixTimeSeconds()},\"livemode\":false,\"used\":false}}" } })));
     }
 }
@@ -145,7 +149,7 @@ namespace Android.Gms.Wallet.Fragment
         {
             var button = new Button(Activity) { ContentDescription = "BuyButton", Text = "Buy with Android Pay" };
             button.Click += (sender, args) => Activity.OnActivityResult(_requestCode, Result.Ok, new Intent().PutExtra(
-                "com.google.android.gms.wallet.EXTRA_MASKED_WALLET", new MaskedWallet { GoogleTransactionId = Guid.NewGuid().ToString() }));
+                WalletConstants.ExtraMaskedWallet, new MaskedWallet { GoogleTransactionId = Guid.NewGuid().ToString() }));
             return button;
         }
     }

@@ -98,7 +98,7 @@ namespace Tests
         {
             Open();
             var activity = Device.Current;
-            var wallet = new Intent().PutExtra("com.google.android.gms.wallet.EXTRA_FULL_WALLET", new FullWallet { PaymentMethodToken = new PaymentMethodToken { Token = "not a token" } });
+            var wallet = new Intent().PutExtra(WalletConstants.ExtraFullWallet, new FullWallet { PaymentMethodToken = new PaymentMethodToken { Token = "not a token" } });
             activity.RunOnUiThread(() => typeof(DigitalOrderingCheckoutActivity).GetMethod("OnActivityResult", BindingFlags.NonPublic | BindingFlags.Instance)
                 .Invoke(activity, new object[] { 2000, Result.Ok, wallet }));
             WaitFor("Popup: Sorry, this function is unavailable");

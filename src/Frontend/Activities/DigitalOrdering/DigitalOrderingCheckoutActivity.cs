@@ -230,7 +230,7 @@ namespace Frontend.Activities.DigitalOrdering
             
             // Below API 14 the app's own item layout is used for the dropdown; from 14 up the
             // platform dropdown layout is used.
-            dateAdapter.SetDropDownViewResource((int)Build.VERSION.SdkInt >= 14
+            dateAdapter.SetDropDownViewResource(Build.VERSION.SdkInt >= BuildVersionCodes.IceCreamSandwich
                 ? Android.Resource.Layout.SimpleSpinnerDropDownItem
                 : Resource.Layout.SimpleSpinnerItem);
 
@@ -256,7 +256,7 @@ namespace Frontend.Activities.DigitalOrdering
                 _timeSpinner.Visibility = ViewStates.Visible;
                 var timeAdapter = new ArrayAdapter<string>(this, Android.Resource.Layout.SimpleSpinnerItem,
                     timeInput);
-                timeAdapter.SetDropDownViewResource((int)Build.VERSION.SdkInt >= 14
+                timeAdapter.SetDropDownViewResource(Build.VERSION.SdkInt >= BuildVersionCodes.IceCreamSandwich
                     ? Android.Resource.Layout.SimpleSpinnerDropDownItem
                     : Resource.Layout.SimpleSpinnerItem);
 
@@ -292,7 +292,7 @@ namespace Frontend.Activities.DigitalOrdering
             
                 var intervalAdapter = new ArrayAdapter<string>(this, Android.Resource.Layout.SimpleSpinnerItem,
                     intervalOptions);
-                intervalAdapter.SetDropDownViewResource((int)Build.VERSION.SdkInt >= 14
+                intervalAdapter.SetDropDownViewResource(Build.VERSION.SdkInt >= BuildVersionCodes.IceCreamSandwich
                     ? Android.Resource.Layout.SimpleSpinnerDropDownItem
                     : Resource.Layout.SimpleSpinnerItem);
 
@@ -463,7 +463,7 @@ namespace Frontend.Activities.DigitalOrdering
             
             // Without a current order Android Pay is hidden, like the earlier code's null checks.
             if (order?.CurrentZone.PaymentTypes.Contains(DOEngine.PaymentTypes.AndroidPay) == true
-                && (int)Build.VERSION.SdkInt >= 10)
+                && Build.VERSION.SdkInt >= BuildVersionCodes.GingerbreadMr1)
             {
                 SetupAndroidPay();
             }
@@ -490,7 +490,7 @@ namespace Frontend.Activities.DigitalOrdering
         {
             base.OnContentUpdated(param);
 
-            if (param!=null && param.GetInt("UPDATE_TYPE") == 120)
+            if (param!=null && param.GetInt("UPDATE_TYPE") == LpBackend.UPDATE_TYPE_BANK_CARDS)
             {
                 UpdateAndShowBankCards();
             }
@@ -714,7 +714,7 @@ namespace Frontend.Activities.DigitalOrdering
                     // After the masked wallet returns, the same date, time, form and address
                     // inputs as card payment are collected, and payment is started with the
                     // Android Pay type and no saved card.
-                    _maskedWallet = data.GetParcelableExtra("com.google.android.gms.wallet.EXTRA_MASKED_WALLET").JavaCast<MaskedWallet>();
+                    _maskedWallet = data.GetParcelableExtra(WalletConstants.ExtraMaskedWallet).JavaCast<MaskedWallet>();
 
                     var order = LpBackend.Instance.DOEngine.CurrentOrder;
                     _timer.Stop();
@@ -741,7 +741,7 @@ namespace Frontend.Activities.DigitalOrdering
                 LpLogger.LOG_I("Full Wallet callback. Result: " + resultCode);
 
                 if (resultCode == Result.Ok) {
-                    var fullWallet = data.GetParcelableExtra("com.google.android.gms.wallet.EXTRA_FULL_WALLET").JavaCast<FullWallet>();
+                    var fullWallet = data.GetParcelableExtra(WalletConstants.ExtraFullWallet).JavaCast<FullWallet>();
                     var tokenJsonString = fullWallet.PaymentMethodToken.Token;
 
                     LpLogger.LOG_D("Full Wallet json token received");
