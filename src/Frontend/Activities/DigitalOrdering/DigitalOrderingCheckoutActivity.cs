@@ -340,8 +340,8 @@ namespace Frontend.Activities.DigitalOrdering
                     var maxHours = 23;
                     var maxMinutes = 59;
 
-                    var timePicker = AdvancedTimePickerFragment.NewInstance(Convert.ToInt32(currentTime.Hours),
-                        Convert.ToInt32(currentTime.Minutes), is24HoursFormat, 
+                    var timePicker = AdvancedTimePickerFragment.NewInstance(currentTime.Hours,
+                        currentTime.Minutes, is24HoursFormat, 
                         minHours, minMinutes, maxHours, maxMinutes);
                     timePicker.ValueSet += async (o, eventArgs) =>
                     {
@@ -446,7 +446,7 @@ namespace Frontend.Activities.DigitalOrdering
                             time = _timeSpinner.SelectedItem.ToString();
                         }
                         order?.Pay(date, time, DOEngine.PaymentTypes.InApp,
-                            _formFragment.GetAnswers(), _bankCards?.FirstOrDefault(b => b.BankCardId == bankCardId),string.IsNullOrEmpty(_addressDetailsInput.Text.ToString()) ? null : _addressDetailsInput.Text.ToString());
+                            _formFragment.GetAnswers(), _bankCards?.FirstOrDefault(b => b.BankCardId == bankCardId),string.IsNullOrEmpty(_addressDetailsInput.Text) ? null : _addressDetailsInput.Text);
                     }
                     catch (Exception e)
                     {
@@ -647,7 +647,7 @@ namespace Frontend.Activities.DigitalOrdering
                 .SetBuyButtonWidth(ViewGroup.LayoutParams.MatchParent)
                 .SetBuyButtonHeight(ViewGroup.LayoutParams.MatchParent);
 
-            var walletFragment = (SupportWalletFragment) SupportWalletFragment.NewInstance(
+            var walletFragment = SupportWalletFragment.NewInstance(
                 WalletFragmentOptions.NewBuilder()
                     .SetEnvironment(EnvironmentType)
                     .SetMode(WalletFragmentMode.BuyButton)
@@ -731,7 +731,7 @@ namespace Frontend.Activities.DigitalOrdering
                     }
 
                     LpBackend.Instance.DOEngine.CurrentOrder.Pay(date, time,DOEngine.PaymentTypes.AndroidPay,
-                        _formFragment.GetAnswers(), null, string.IsNullOrEmpty(_addressDetailsInput.Text.ToString()) ? null : _addressDetailsInput.Text.ToString());
+                        _formFragment.GetAnswers(), null, string.IsNullOrEmpty(_addressDetailsInput.Text) ? null : _addressDetailsInput.Text);
                 } else {
                     // A failed or cancelled masked wallet request is handed to the base class, and
                     // the timer keeps running.
