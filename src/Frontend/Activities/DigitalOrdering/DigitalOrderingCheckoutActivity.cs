@@ -72,15 +72,15 @@ namespace Frontend.Activities.DigitalOrdering
             SupportActionBar.SetDisplayHomeAsUpEnabled(true);
             SupportActionBar.Title = I18N.CHECKOUT_HEADER;
             
-            var fieldSubtotalIcon = FindViewById(Resource.Id.LayoutSubtotal);
-            var fieldTaxIcon = FindViewById(Resource.Id.LayoutTax);
-            var fieldTipIcon = FindViewById(Resource.Id.LayoutTip);
-            var fieldTotalIcon = FindViewById(Resource.Id.LayoutTotal);
+            var layoutSubtotal = FindViewById(Resource.Id.LayoutSubtotal);
+            var layoutTax = FindViewById(Resource.Id.LayoutTax);
+            var layoutTip = FindViewById(Resource.Id.LayoutTip);
+            var layoutTotal = FindViewById(Resource.Id.LayoutTotal);
 
-            fieldSubtotalIcon.Visibility = ViewStates.Gone;
-            fieldTipIcon.Visibility = ViewStates.Gone;
-            fieldTaxIcon.Visibility = ViewStates.Gone;
-            fieldTotalIcon.Visibility = ViewStates.Gone;
+            layoutSubtotal.Visibility = ViewStates.Gone;
+            layoutTip.Visibility = ViewStates.Gone;
+            layoutTax.Visibility = ViewStates.Gone;
+            layoutTotal.Visibility = ViewStates.Gone;
 
             var order = LpBackend.Instance.DOEngine.CurrentOrder;
             var payButtonText = FindViewById<TextView>(Resource.Id.orderDigitalDetailsButton);
@@ -92,19 +92,19 @@ namespace Frontend.Activities.DigitalOrdering
                     switch (fieldType)
                     {
                         case DOOrder.CheckoutFieldType.Subtotal:
-                            fieldSubtotalIcon.Visibility = ViewStates.Visible;
+                            layoutSubtotal.Visibility = ViewStates.Visible;
                             FindViewById<TextView>(Resource.Id.CheckoutSubtotalLabel).Text = I18N.DO_SUBTOTAL;
                             FindViewById<TextView>(Resource.Id.CheckoutSubtotal).Text = order?.GetSubtotalSum();
 
                             break;
                         case DOOrder.CheckoutFieldType.Tax:
-                            fieldTaxIcon.Visibility = ViewStates.Visible;
+                            layoutTax.Visibility = ViewStates.Visible;
                             FindViewById<TextView>(Resource.Id.CheckoutTaxLabel).Text = I18N.DO_TAX;
                             FindViewById<TextView>(Resource.Id.CheckoutTax).Text = order.GetTaxSum();
 
                             break;
                         case DOOrder.CheckoutFieldType.Tip:
-                            fieldTipIcon.Visibility = ViewStates.Visible;
+                            layoutTip.Visibility = ViewStates.Visible;
 
                             FindViewById<TextView>(Resource.Id.CheckoutTipLabel).Text =
                                 I18N.DO_TIP;
@@ -124,9 +124,9 @@ namespace Frontend.Activities.DigitalOrdering
                             var buttonPercentMinus = FindViewById<TextView>(Resource.Id.CheckoutTipMinus);
                             var buttonPercentPlus = FindViewById<TextView>(Resource.Id.CheckoutTipPlus);
 
-                            var icons_to_font_face = FontsLoader.LoadTypeface(this, "icon_fonts.ttf");
-                            buttonPercentMinus.SetTypeface(icons_to_font_face, TypefaceStyle.Normal);
-                            buttonPercentPlus.SetTypeface(icons_to_font_face, TypefaceStyle.Normal);
+                            var iconFontFace = FontsLoader.LoadTypeface(this, "icon_fonts.ttf");
+                            buttonPercentMinus.SetTypeface(iconFontFace, TypefaceStyle.Normal);
+                            buttonPercentPlus.SetTypeface(iconFontFace, TypefaceStyle.Normal);
                             buttonPercentMinus.Text = "-";
                             buttonPercentPlus.Text = "+";
 
@@ -182,7 +182,7 @@ namespace Frontend.Activities.DigitalOrdering
 
                             break;
                         case DOOrder.CheckoutFieldType.Total:
-                            fieldTotalIcon.Visibility = ViewStates.Visible;
+                            layoutTotal.Visibility = ViewStates.Visible;
                             
                             FindViewById<TextView>(Resource.Id.CheckoutTotalLabel).Text = I18N.DO_TOTAL;    
                             // The total row starts at the default tip, matching the tip row as it
@@ -215,7 +215,7 @@ namespace Frontend.Activities.DigitalOrdering
             addressInput.Text = $"{order?.Address}";
                         
             var timeLabel = FindViewById<TextView>(Resource.Id.CheckoutTimeLabel);
-            var timeSpinnerContainer = FindViewById<Spinner>(Resource.Id.CheckoutTimeIntervalSpinner);
+            var timeIntervalSpinner = FindViewById<Spinner>(Resource.Id.CheckoutTimeIntervalSpinner);
             _dateSpinner = FindViewById<Spinner>(Resource.Id.DODateSpinnerContainer);
             // 1. Date spinner
             var currentDate= "";
@@ -250,12 +250,12 @@ namespace Frontend.Activities.DigitalOrdering
                 var selectedTime = ""; // not used
                 // Delivery times depend on the selected date, which at this point is the date
                 // spinner's initial selection. Choosing another date rebuilds the list below.
-                var timeInput = order.GetTimeControlValues(_dateSpinner.SelectedItem.ToString(), out selectedTime);
-                timeSpinnerContainer.Visibility = ViewStates.Gone;
+                var timeValues = order.GetTimeControlValues(_dateSpinner.SelectedItem.ToString(), out selectedTime);
+                timeIntervalSpinner.Visibility = ViewStates.Gone;
                 _timeInput.Visibility = ViewStates.Gone;
                 _timeSpinner.Visibility = ViewStates.Visible;
                 var timeAdapter = new ArrayAdapter<string>(this, Android.Resource.Layout.SimpleSpinnerItem,
-                    timeInput);
+                    timeValues);
                 timeAdapter.SetDropDownViewResource(Build.VERSION.SdkInt >= BuildVersionCodes.IceCreamSandwich
                     ? Android.Resource.Layout.SimpleSpinnerDropDownItem
                     : Resource.Layout.SimpleSpinnerItem);
@@ -271,7 +271,7 @@ namespace Frontend.Activities.DigitalOrdering
             {
                 timeLabel.Text = I18N.CHECKOUT_PICKUP_TIME;
 
-                timeSpinnerContainer.Visibility = ViewStates.Visible;
+                timeIntervalSpinner.Visibility = ViewStates.Visible;
                 _timeInput.Visibility = ViewStates.Visible;
                 // InputTypes.Null together with FocusableInTouchMode = false stops the soft
                 // keyboard. The field only responds to clicks, which open the time picker.
@@ -296,10 +296,10 @@ namespace Frontend.Activities.DigitalOrdering
                     ? Android.Resource.Layout.SimpleSpinnerDropDownItem
                     : Resource.Layout.SimpleSpinnerItem);
 
-                timeSpinnerContainer.Adapter = intervalAdapter;
+                timeIntervalSpinner.Adapter = intervalAdapter;
                 // Choosing ASAP hides the custom time controls and choosing later shows them. Only
                 // these two positions exist, so no other value reaches the order.
-                timeSpinnerContainer.ItemSelected += (sender, args) =>
+                timeIntervalSpinner.ItemSelected += (sender, args) =>
                 {
                     var spinnerContainer = FindViewById(Resource.Id.CheckoutTimeVendorSpinnerContainer);
 
