@@ -461,7 +461,7 @@ namespace Frontend.Activities.DigitalOrdering
             FindViewById(Resource.Id.CheckoutInnerContainer).RequestFocus();
 
             
-            // Without a current order Android Pay is hidden, like the earlier code's null checks.
+            // Without a current order Android Pay is hidden.
             if (order?.CurrentZone.PaymentTypes.Contains(DOEngine.PaymentTypes.AndroidPay) == true
                 && Build.VERSION.SdkInt >= BuildVersionCodes.GingerbreadMr1)
             {
